@@ -136,7 +136,7 @@ public class HttpCURL
         data2 = data;
         // The body goes through a temp file with --data-binary so its size and special characters
         // do not hit command-line quoting.
-        string tempFile = PathHeplers.getTempPath() + "datahg1234-" + RandHelpers.randomString(20, true, true, true) + ".txt";
+        string tempFile = PathHeplers.getTempPath() + "datahg1234-" + RandHelpers.RandomString(20, true, true, true) + ".txt";
         FileHelpers.FileWrite(tempFile, data2);
         // -i with -D - puts response headers on stdout ahead of the body so getResponse can split
         // them off.

@@ -102,6 +102,27 @@ public static class ProcessHelpers {
         return 0;
     }
 
+    /// <summary>
+    /// Runs the program without a shell or window, waits for it to end and returns its standard
+    /// output.
+    /// </summary>
+    public static string runProcess(string pathexe, string arg, ProcessWindowStyle processWindowStyle = ProcessWindowStyle.Hidden)
+    {
+        using (Process proc = new Process())
+        {
+            proc.StartInfo.FileName = pathexe;
+            proc.StartInfo.Arguments = arg;
+            proc.StartInfo.WindowStyle = processWindowStyle;
+            proc.StartInfo.UseShellExecute = false;
+            proc.StartInfo.CreateNoWindow = true;
+            proc.StartInfo.RedirectStandardOutput = true;
+            proc.Start();
+            string output = proc.StandardOutput.ReadToEnd();
+            proc.WaitForExit();
+            return output;
+        }
+    }
+
     public static int StartProcess(string pathexe, string arg, ProcessWindowStyle processWindowStyle = ProcessWindowStyle.Hidden)
     {
         try

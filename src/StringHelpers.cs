@@ -51,6 +51,19 @@ public static class StringHelpers
         return false;
     }
 
+    public static bool empty(this List<string> list)
+    {
+        return list == null || list.Count == 0;
+    }
+
+    /// <summary>
+    /// Splits on the whole separator and keeps empty parts.
+    /// </summary>
+    public static string[] split(this string text, string separator)
+    {
+        return text.Split(new[] { separator }, StringSplitOptions.None);
+    }
+
     public static bool contains(this string text, string sub)
     {
         if (text == null)
