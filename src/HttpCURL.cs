@@ -116,9 +116,12 @@ public class HttpCURL
         }
     }
 
+    /// <summary>
+    /// Sends data as the request body with the HTTP method named by type, as post does with POST.
+    /// </summary>
     public string upload(string url, string data, string type = "PUT")
     {
-        return "";
+        return send(url, data, type);
     }
 
     public string post(string url, string data, string type = "application/json")
@@ -131,7 +134,11 @@ public class HttpCURL
         else {
             addHeader("Content-Type", "application/x-www-form-urlencoded");
         }
+        return send(url, data, "POST");
+    }
 
+    private string send(string url, string data, string method)
+    {
         string data2 = data.Replace("\"", "\\\"");
         data2 = data;
         // The body goes through a temp file with --data-binary so its size and special characters
@@ -140,7 +147,7 @@ public class HttpCURL
         FileHelpers.FileWrite(tempFile, data2);
         // -i with -D - puts response headers on stdout ahead of the body so getResponse can split
         // them off.
-        string arguments = "-s -i -D - -X POST " + quoteArgument(url);
+        string arguments = "-s -i -D - -X " + method + " " + quoteArgument(url);
         foreach (var header in headers) {
             arguments += " -H " + quoteArgument(header.Key + ": " + header.Value);
         }
@@ -197,8 +204,8 @@ public class HttpCURL
                     if(headerResponse == "") headerResponse = header;
                     if (header == "") return result;
                     extractAndAddCookies(header);
-                    if (StringHelpers.contains(header, "location: ")) {
-                        string newUrl = System.Text.RegularExpressions.Regex.Match(header, @"location: (.*)").Groups[1].Value.Trim();
+                    if (StringHelpers.contains(header.ToLowerInvariant(), "location: ")) {
+                        string newUrl = System.Text.RegularExpressions.Regex.Match(header, @"location: (.*)", System.Text.RegularExpressions.RegexOptions.IgnoreCase).Groups[1].Value.Trim();
                         if (!newUrl.StartsWith("https://") && !newUrl.StartsWith("http://")) {
                             if (!newUrl.StartsWith("/")) {
                                 newUrl = "/" + newUrl;
