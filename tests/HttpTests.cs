@@ -14,6 +14,8 @@ public sealed class TestServer : IDisposable
     private readonly HttpListener listener = new HttpListener();
     public readonly string Url;
     public string Method, ContentType, Body, Cookie, Header;
+    /// <summary>The HTML answered at /page.</summary>
+    public string Html = "";
 
     public TestServer()
     {
@@ -55,6 +57,11 @@ public sealed class TestServer : IDisposable
             text = "moved";
         }
         if (path == "/slow") Thread.Sleep(5000);
+        if (path == "/page")
+        {
+            response.ContentType = "text/html";
+            text = Html;
+        }
         var bytes = Encoding.UTF8.GetBytes(text);
         try { response.OutputStream.Write(bytes, 0, bytes.Length); response.Close(); } catch { }
     }
