@@ -42,6 +42,14 @@ public class ValueTests
     }
 
     [Fact]
+    public void UpdateCheckOffersNothingWithoutUpdateAddress()
+    {
+        // Under Mono the main module is the runtime, whose LegalTrademarks holds no address.
+        System.IO.File.WriteAllText("version.txt", "01-01-2020 00:00:00");
+        Assert.Equal("", AutoUpdate.new_version());
+    }
+
+    [Fact]
     public void TimeStampFitsFileNames()
     {
         Assert.Matches(new Regex(@"^\d{2}-\d{2}-\d{4} \d{2}-\d{2}-\d{2}$"), TimeHelpers.getStrTimeNow());
