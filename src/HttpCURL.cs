@@ -301,7 +301,7 @@ public class HttpCURL
     {
         // Captures only the name=value part before the first ';', dropping attributes such as Path
         // and Expires.
-        var cookieRegex = new System.Text.RegularExpressions.Regex(@"Set-Cookie:\s*(.+?);", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+        var cookieRegex = new System.Text.RegularExpressions.Regex(@"Set-Cookie:\s*([^;\r\n]+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
         var matches = cookieRegex.Matches(curlOutput);
         foreach (System.Text.RegularExpressions.Match match in matches) {
             var cookie = match.Groups[1].Value;

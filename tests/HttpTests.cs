@@ -50,6 +50,7 @@ public sealed class TestServer : IDisposable
         }
         string text = "page " + path;
         if (path == "/login") response.AppendHeader("Set-Cookie", "sid=abc; Path=/");
+        if (path == "/plain") response.AppendHeader("Set-Cookie", "plain=1");
         if (path == "/redirect")
         {
             response.StatusCode = 302;
@@ -120,8 +121,10 @@ public class HttpTests : IClassFixture<TestServer>
         http.setCookie("a=1; b=x=y");
         http.getHtml(server.Url + "login");
         Assert.Equal("a=1; b=x=y", server.Cookie);
-        http.getHtml(server.Url + "next");
+        http.getHtml(server.Url + "plain");
         Assert.Equal("a=1; b=x=y; sid=abc", server.Cookie);
+        http.getHtml(server.Url + "next");
+        Assert.Equal("a=1; b=x=y; sid=abc; plain=1", server.Cookie);
         http.setCookie("c=3");
         http.addHeader("X-Test: 1:2");
         http.getHtml(server.Url + "next");
