@@ -1,11 +1,10 @@
 using System.IO;
-using System.Text;
 
 public static class FileHelpers
 {
     public static string readFile(string path)
     {
-        return File.ReadAllText(path, Encoding.UTF8);
+        return File.ReadAllText(path);
     }
 
     public static void FileWrite(string path, string text)

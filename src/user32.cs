@@ -16,7 +16,7 @@ public static class user32
     /// <summary>
     /// The top-level windows whose title equals title, or with contains true holds it.
     /// </summary>
-    public static List<IntPtr> getWindowsByTitle(string title, bool contains = false)
+    public static List<IntPtr> getWindowsByTitle(string title, bool contains)
     {
         var handles = new List<IntPtr>();
         EnumWindows((hWnd, lParam) =>
