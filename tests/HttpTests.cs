@@ -19,10 +19,7 @@ public sealed class TestServer : IDisposable
 
     public TestServer()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-        probe.Stop();
+        Url = "http://127.0.0.1:" + FreePort() + "/";
         listener.Prefixes.Add(Url);
         listener.Start();
         new Thread(() =>
@@ -33,6 +30,16 @@ public sealed class TestServer : IDisposable
                 catch { }
             }
         }) { IsBackground = true }.Start();
+    }
+
+    /// <summary>A port on 127.0.0.1 that nothing listens on.</summary>
+    public static int FreePort()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
     }
 
     private void answer(HttpListenerContext ctx)

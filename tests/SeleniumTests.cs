@@ -1,10 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using OpenQA.Selenium;
 using OpenQA.Selenium.Chrome;
 using Xunit;
 
@@ -154,10 +152,7 @@ public class SeleniumTests : IClassFixture<Browser>
     [Fact]
     public void AttachesToRunningBrowserAndQuits()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        var port = TestServer.FreePort();
         var profile = Path.Combine(Path.GetTempPath(), "chromium-" + port);
         var chromium = Process.Start("chromium", "--remote-debugging-port=" + port + " --user-data-dir=" + profile
             + " --no-first-run --disable-background-networking " + browser.Server.Url + "attached");
