@@ -188,9 +188,6 @@ function fetchBlobAndConvertToBase64(blobUrl) {
             {
                 if (arr[i].contains("=") == false) continue;
                 var pair = arr[i].Trim();
-                // Every "==" is collapsed to a single "=" before splitting, so "k==v" becomes name
-                // "k" and value "v". Padding such as "abc==" loses one '='.
-                pair = pair.Replace("==", "=");
                 var name = pair.split("=")[0];
                 var value = pair.Substring(name.Length+1);
                 var cookie = new OpenQA.Selenium.Cookie(name, value);
@@ -703,12 +700,11 @@ public static class TesseractHelpers
 {
     /// <summary>
     /// The "-" output argument makes Tesseract write the recognised text to standard output, which
-    /// is returned. A path containing spaces is passed unquoted, so it splits into several
-    /// arguments.
+    /// is returned. The path is quoted, so it may contain spaces.
     /// </summary>
     public static string getText(string filenamepng)
     {
-        var text = ProcessHelpers.runProcess(@"""C:\Program Files\Tesseract-OCR\tesseract.exe""", filenamepng+" - -l eng", ProcessWindowStyle.Hidden);
+        var text = ProcessHelpers.runProcess(@"""C:\Program Files\Tesseract-OCR\tesseract.exe""", "\"" + filenamepng + "\" - -l eng", ProcessWindowStyle.Hidden);
         return text;
     }
 }

@@ -42,7 +42,7 @@ public class ProcessTests
     [Fact]
     public void OcrReadsDrawnText()
     {
-        var png = Path.Combine(Path.GetTempPath(), "ocr-" + RandHelpers.randHexString(8) + ".png");
+        var png = Path.Combine(Path.GetTempPath(), "ocr " + RandHelpers.randHexString(8) + ".png");
         using (var bmp = new Bitmap(600, 150))
         using (var g = Graphics.FromImage(bmp))
         using (var font = new Font(FontFamily.GenericSansSerif, 48))

@@ -105,9 +105,9 @@ public class SeleniumTests : IClassFixture<Browser>
     [Fact]
     public void CookiesStorageTitleAndBlob()
     {
-        Assert.True(driver.setCookies("a=1; junk; b=x==y"));
+        Assert.True(driver.setCookies("a=1; junk; b=x=y=="));
         Assert.Equal("1", driver.Manage().Cookies.GetCookieNamed("a").Value);
-        Assert.Equal("x=y", driver.Manage().Cookies.GetCookieNamed("b").Value);
+        Assert.Equal("x=y==", driver.Manage().Cookies.GetCookieNamed("b").Value);
         Assert.Equal("v", driver.getLocalStorage("k"));
         Assert.Equal("", driver.getLocalStorage("missing"));
         Assert.True(driver.setTitle("new title"));
