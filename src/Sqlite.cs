@@ -131,9 +131,9 @@ public class SqliteHelpers
                     // The cast throws if the column holds a non-text value; a missing row gives
                     // null and produces "a;".
                     string oldValue = (string)sel_command.ExecuteScalar();
-                    // If "value;" is already in the history nothing is written, yet true is
-                    // returned.
-                    if (oldValue != null && oldValue.Contains(newValue + ";"))
+                    // If the value is already an entry of the history nothing is written, yet true
+                    // is returned.
+                    if (oldValue != null && (";" + oldValue).Contains(";" + newValue + ";"))
                     {
                         return true;
                     }
@@ -294,9 +294,9 @@ public class SqliteHelpers
                             }
                         }
 
-                        // Values are joined with commas without quoting, so a value containing a
-                        // comma or newline shifts the CSV columns.
-                        writer.WriteLine(string.Join(",", rowValues));
+                        // A value holding a comma, quote or line break is quoted, its quotes doubled.
+                        writer.WriteLine(string.Join(",", rowValues.Select(val => val.ToString().IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0
+                            ? val.ToString() : "\"" + val.ToString().Replace("\"", "\"\"") + "\"")));
                     }
                 }
             }

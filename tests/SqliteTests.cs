@@ -45,10 +45,10 @@ public class SqliteTests
     {
         var db = open();
         db.InsertBatchData("items", new[] { "name", "tags" }, new List<string[]> { new[] { "a", "" }, new[] { "b", "" }, new[] { "c", "" } });
+        Assert.True(db.updateCellById("items", "tags", 1, "ax", true));
         Assert.True(db.updateCellById("items", "tags", 1, "x", true));
-        Assert.True(db.updateCellById("items", "tags", 1, "y", true));
-        Assert.True(db.updateCellById("items", "tags", 1, "x", true));
-        Assert.Equal("y;x;", db.ReadData("SELECT tags FROM items WHERE id = 1")[0]["tags"]);
+        Assert.True(db.updateCellById("items", "tags", 1, "ax", true));
+        Assert.Equal("x;ax;", db.ReadData("SELECT tags FROM items WHERE id = 1")[0]["tags"]);
         db.updateAlways = false;
         Assert.False(db.updateCellById("items", "tags", 1, "z"));
         db.updateAlways = true;
@@ -67,11 +67,11 @@ public class SqliteTests
     public void SaveDataToFileWritesCsvWithoutIdAndWithYear()
     {
         var db = open();
-        db.InsertRow("items", new[] { "name", "tags", "datecreate" }, new[] { "a", "t", "05/03/2021 10:00" });
+        db.InsertRow("items", new[] { "name", "tags", "datecreate" }, new[] { "a", "t,\"u\"", "05/03/2021 10:00" });
         var csv = Path.GetTempFileName();
         db.SaveDataToFile("items", new List<int> { 1 }, csv);
         db.close();
-        Assert.Equal(new[] { "name,tags,datecreate", "a,t,2021" }, File.ReadAllLines(csv));
+        Assert.Equal(new[] { "name,tags,datecreate", "a,\"t,\"\"u\"\"\",2021" }, File.ReadAllLines(csv));
     }
 
     [Fact]
