@@ -132,9 +132,8 @@ public static class ProcessHelpers {
             proc.StartInfo.Arguments = arg;
             proc.StartInfo.WindowStyle = processWindowStyle;
             proc.Start();
-            // WaitForInputIdle throws for processes without a message loop; that lands in the
-            // catch and returns 0 even though the process started.
-            proc.WaitForInputIdle();
+            // WaitForInputIdle throws for processes without a message loop; they still started.
+            try { proc.WaitForInputIdle(); } catch (InvalidOperationException) { }
             int pid = proc.Id;
             // Only the handle is released; the started process keeps running and the pid stays
             // valid.
