@@ -214,28 +214,31 @@ public class SqliteHelpers
         lock (Global.lockSqlite)
         {
             // Kiểm tra nếu khóa đã tồn tại
-            var cmdCheckColumn = new SQLiteCommand(
-            "PRAGMA table_info(" + tableName + ")", this.conn);
-            var reader = cmdCheckColumn.ExecuteReader();
             bool columnExists = false;
-
-            while (reader.Read())
+            using (var cmdCheckColumn = new SQLiteCommand(
+            "PRAGMA table_info(" + tableName + ")", this.conn))
+            using (var reader = cmdCheckColumn.ExecuteReader())
             {
-                string existingColumnName = reader["name"].ToString();
-                if (existingColumnName == columnName)
+                while (reader.Read())
                 {
-                    columnExists = true;
-                    break;
+                    string existingColumnName = reader["name"].ToString();
+                    if (existingColumnName == columnName)
+                    {
+                        columnExists = true;
+                        break;
+                    }
                 }
+                reader.Close();
             }
-            reader.Close();
 
             // Nếu khóa không tồn tại, thêm cột mới
             if (!columnExists)
             {
-                var cmdAlterTable = new SQLiteCommand(
-                    "ALTER TABLE " + tableName + " ADD COLUMN " + columnName + " TEXT DEFAULT ''", this.conn);
-                cmdAlterTable.ExecuteNonQuery();
+                using (var cmdAlterTable = new SQLiteCommand(
+                    "ALTER TABLE " + tableName + " ADD COLUMN " + columnName + " TEXT DEFAULT ''", this.conn))
+                {
+                    cmdAlterTable.ExecuteNonQuery();
+                }
             }
         }
         return true;
@@ -316,13 +319,15 @@ public class SqliteHelpers
             // Column names double as parameter names, so they must be valid parameter identifiers.
             string parameters = string.Join(", ", columnNames.Select(c => "@" + c));
 
-            var cmd = this.conn.CreateCommand();
-            for (int i = 0; i < columnNames.Length; i++)
+            using (var cmd = this.conn.CreateCommand())
             {
-                cmd.Parameters.AddWithValue("@" + columnNames[i], rowData[i]);
+                for (int i = 0; i < columnNames.Length; i++)
+                {
+                    cmd.Parameters.AddWithValue("@" + columnNames[i], rowData[i]);
+                }
+                cmd.CommandText = "INSERT INTO " + tableName + " (" + columns + ") VALUES (" + parameters + ")";
+                cmd.ExecuteNonQuery();
             }
-            cmd.CommandText = "INSERT INTO " + tableName + " (" + columns + ") VALUES (" + parameters + ")";
-            cmd.ExecuteNonQuery();
         }
         return true;
     }
@@ -339,8 +344,8 @@ public class SqliteHelpers
             // One transaction around all rows makes the batch a single commit, much faster than
             // one commit per row.
             using (var transaction = this.conn.BeginTransaction())
+            using (var command = this.conn.CreateCommand())
             {
-                var command = this.conn.CreateCommand();
                 var numParams = columnNames.Length;
 
                 for (var i = 0; i < numParams; i++)
@@ -383,9 +388,8 @@ public class SqliteHelpers
         lock (Global.lockSqlite)
         {
             using (var transaction = conn.BeginTransaction())
+            using (var command = conn.CreateCommand())
             {
-                var command = conn.CreateCommand();
-
                 foreach (var pair in idStatusPairs)
                 {
                     int id = pair.Key;
