@@ -128,9 +128,9 @@ public class SqliteHelpers
                 using (SQLiteCommand sel_command = new SQLiteCommand(selectSql, conn))
                 {
                     sel_command.Parameters.AddWithValue("@id", id);
-                    // The cast throws if the column holds a non-text value; a missing row gives
-                    // null and produces "a;".
-                    string oldValue = (string)sel_command.ExecuteScalar();
+                    // A NULL cell or a missing row gives "" and produces "a;"; other values are
+                    // kept as text.
+                    string oldValue = Convert.ToString(sel_command.ExecuteScalar());
                     // If the value is already an entry of the history nothing is written, yet true
                     // is returned.
                     if (oldValue != null && (";" + oldValue).Contains(";" + newValue + ";"))

@@ -49,6 +49,8 @@ public class SqliteTests
         Assert.True(db.updateCellById("items", "tags", 1, "x", true));
         Assert.True(db.updateCellById("items", "tags", 1, "ax", true));
         Assert.Equal("x;ax;", db.ReadData("SELECT tags FROM items WHERE id = 1")[0]["tags"]);
+        Assert.True(db.updateCellById("items", "datecreate", 2, "d", true));
+        Assert.Equal("d;", db.ReadData("SELECT datecreate FROM items WHERE id = 2")[0]["datecreate"]);
         db.updateAlways = false;
         Assert.False(db.updateCellById("items", "tags", 1, "z"));
         db.updateAlways = true;
