@@ -133,7 +133,7 @@ public class SqliteHelpers
                     string oldValue = Convert.ToString(sel_command.ExecuteScalar());
                     // If the value is already an entry of the history nothing is written, yet true
                     // is returned.
-                    if (oldValue != null && (";" + oldValue).Contains(";" + newValue + ";"))
+                    if ((";" + oldValue).Contains(";" + newValue + ";"))
                     {
                         return true;
                     }
@@ -298,8 +298,8 @@ public class SqliteHelpers
                         }
 
                         // A value holding a comma, quote or line break is quoted, its quotes doubled.
-                        writer.WriteLine(string.Join(",", rowValues.Select(val => val.ToString().IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0
-                            ? val.ToString() : "\"" + val.ToString().Replace("\"", "\"\"") + "\"")));
+                        writer.WriteLine(string.Join(",", rowValues.Select(val => val.ToString()).Select(text => text.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0
+                            ? text : "\"" + text.Replace("\"", "\"\"") + "\"")));
                     }
                 }
             }
