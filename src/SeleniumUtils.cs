@@ -76,7 +76,7 @@ function fetchBlobAndConvertToBase64(blobUrl) {
     {
         try
         {
-            var rs = driver.SwitchTo().Frame(el);
+            driver.SwitchTo().Frame(el);
             return true;
         }
         catch
@@ -165,7 +165,7 @@ function fetchBlobAndConvertToBase64(blobUrl) {
             System.Threading.Thread.Sleep(500);
             var handles = user32.getWindowsByTitle(rdtitle,true);
             if (handles.Count==1)
-                return (IntPtr)handles[0];
+                return handles[0];
         }
         catch
         {
@@ -535,9 +535,9 @@ function fetchBlobAndConvertToBase64(blobUrl) {
             var url = driver.Url;
             return url;
         }
-        catch (Exception ax)
+        catch (Exception ex)
         {
-            if (ax.Message.contains("target window already closed")) return "closed";
+            if (ex.Message.contains("target window already closed")) return "closed";
         }
         return "";
     }
@@ -682,12 +682,12 @@ function fetchBlobAndConvertToBase64(blobUrl) {
     /// <summary>
     /// Leaves any iframe and returns to the top document. Returns null on failure.
     /// </summary>
-    public static IWebDriver switchTabDefault(this IWebDriver p)
+    public static IWebDriver switchTabDefault(this IWebDriver driver)
     {
         try
         {
-            var px = p.SwitchTo().DefaultContent();
-            return px;
+            var rs = driver.SwitchTo().DefaultContent();
+            return rs;
         }
         catch
         {
