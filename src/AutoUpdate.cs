@@ -40,10 +40,10 @@ public static class AutoUpdate {
 			var day = int.Parse(match.Groups[1].Value);
 			var month = int.Parse(match.Groups[2].Value);
 			var year = int.Parse(match.Groups[3].Value);
-			var houre = int.Parse(match.Groups[4].Value);
+			var hour = int.Parse(match.Groups[4].Value);
 			var minute = int.Parse(match.Groups[5].Value);
 			var second = int.Parse(match.Groups[6].Value);
-			var version_time = new DateTime(year, month, day, houre, minute, second);
+			var version_time = new DateTime(year, month, day, hour, minute, second);
 			// The parsed time is treated as local before converting to Unix milliseconds.
 			return version_time.ToUniversalTime().Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
 		} catch {

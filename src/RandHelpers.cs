@@ -44,17 +44,17 @@ public static class RandHelpers
     {
         StringBuilder result = new StringBuilder();
         string characters = "";
-        string upperChars = "";
+        string letters = "";
 
         if (includeUppercase)
         {
             characters += "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
-            upperChars += "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+            letters += "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
         }
         if (includeLowercase)
         {
             characters += "abcdefghijklmnopqrstuvwxyz";
-            upperChars += "abcdefghijklmnopqrstuvwxyz";
+            letters += "abcdefghijklmnopqrstuvwxyz";
         }
         if (includeNumbers) characters += "0123456789";
 
@@ -64,8 +64,8 @@ public static class RandHelpers
         }
         if (includeUppercase || includeLowercase)
         {
-            int index = random.Next(0, upperChars.Length);
-            result.Append(upperChars[index]);
+            int index = random.Next(0, letters.Length);
+            result.Append(letters[index]);
             // The leading letter counts toward length; with length 0 and letters allowed, one
             // character is still returned.
             length--;
