@@ -5,7 +5,6 @@ public static class Base64Helpers {
 	/// Extension method, so callers can write bytes.toBase64().
 	/// </summary>
 	public static string toBase64(this byte[] bytes) {
-		string v = Convert.ToBase64String(bytes);
-		return v;
+		return Convert.ToBase64String(bytes);
 	}
 }

@@ -39,7 +39,7 @@ public static class StringHelpers
         {
             return "";
         }
-        return text.ToString();
+        return text;
     }
 
     public static bool empty(this string text)
